@@ -136,6 +136,8 @@ namespace ModsSync
 
         public void RefreshModList()
         {
+            Text = _trayIcon.Text = "ModsSync — " + _mods.ActiveProfile;
+            _profileCombo.SelectedItem = _mods.ActiveProfile;
             _modList.Items.Clear();
             var mods = _mods.GetMods(_mods.ActiveProfile);
             foreach (var mod in mods)
@@ -225,14 +227,12 @@ namespace ModsSync
         private void OnManageProfiles(object? sender, EventArgs e)
         {
             using var form = new ProfileForm(_mods);
-            if (form.ShowDialog() == DialogResult.OK)
-            {
-                _profileCombo.Items.Clear();
-                _profileCombo.Items.AddRange(_mods.Config.Profiles.ToArray());
-                _profileCombo.SelectedItem = _mods.ActiveProfile;
-                RefreshModList();
-                UpdateTrayMenu();
-            }
+            form.ShowDialog();
+            _profileCombo.Items.Clear();
+            _profileCombo.Items.AddRange(_mods.Config.Profiles.ToArray());
+            _profileCombo.SelectedItem = _mods.ActiveProfile;
+            RefreshModList();
+            UpdateTrayMenu();
         }
 
         public void UpdateTrayMenu()
