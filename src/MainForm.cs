@@ -160,12 +160,15 @@ namespace ModsSync
         private void OnProfileSelected(object? sender, EventArgs e)
         {
             if (_profileCombo.SelectedItem is not string name) return;
+            SelectProfile(name);
+        }
+
+        public void SelectProfile(string name)
+        {
             if (name == _mods.ActiveProfile) return;
             try
             {
                 _mods.SwitchProfile(name);
-                Text = "ModsSync — " + name;
-                _trayIcon.Text = "ModsSync — " + name;
                 RefreshModList();
                 UpdateTrayMenu();
             }
@@ -230,7 +233,6 @@ namespace ModsSync
             form.ShowDialog();
             _profileCombo.Items.Clear();
             _profileCombo.Items.AddRange(_mods.Config.Profiles.ToArray());
-            _profileCombo.SelectedItem = _mods.ActiveProfile;
             RefreshModList();
             UpdateTrayMenu();
         }

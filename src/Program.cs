@@ -19,7 +19,6 @@ namespace ModsSync
             using var trayIcon = new NotifyIcon
             {
                 Icon = SystemIcons.Application,
-                Text = "ModsSync — " + mods.ActiveProfile,
                 Visible = true
             };
             var form = new MainForm(mods, trayIcon);
@@ -49,21 +48,7 @@ namespace ModsSync
             foreach (var profile in mods.Config.Profiles)
             {
                 var item = new ToolStripMenuItem(profile) { Checked = profile == mods.ActiveProfile };
-                item.Click += (_, _) =>
-                {
-                    if (profile == mods.ActiveProfile) return;
-                    try
-                    {
-                        mods.SwitchProfile(profile);
-                        form.RefreshModList();
-                        form.UpdateTrayMenu();
-                    }
-                    catch (Exception ex)
-                    {
-                        MessageBox.Show("Error al cambiar perfil: " + ex.Message, "Error",
-                            MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    }
-                };
+                item.Click += (_, _) => form.SelectProfile(profile);
                 menu.Items.Add(item);
             }
 
