@@ -174,6 +174,7 @@ namespace ModsSync
             }
             catch (Exception ex)
             {
+                RefreshModList();
                 MessageBox.Show("Error al cambiar perfil: " + ex.Message, "Error",
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
             }

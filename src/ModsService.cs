@@ -56,15 +56,29 @@ namespace ModsSync
             if (!Config.Profiles.Contains(profile))
                 throw new ArgumentException($"El perfil '{profile}' no existe");
 
-            // Limpiar mods actuales
-            if (Directory.Exists(MinecraftModsPath))
+            try
             {
-                foreach (var f in Directory.GetFiles(MinecraftModsPath, "*.jar"))
-                    File.Delete(f);
+                // Limpiar mods actuales
+                if (Directory.Exists(MinecraftModsPath))
+                {
+                    foreach (var f in Directory.GetFiles(MinecraftModsPath, "*.jar"))
+                        File.Delete(f);
+                }
+                else
+                {
+                    Directory.CreateDirectory(MinecraftModsPath);
+                }
             }
-            else
+            catch
             {
-                Directory.CreateDirectory(MinecraftModsPath);
+                // Si falla a medias (p. ej. un .jar bloqueado por el juego), devolver
+                // a .minecraft/mods los mods del perfil activo que ya se borraron
+                foreach (var mod in GetMods(ActiveProfile))
+                {
+                    var dest = Path.Combine(MinecraftModsPath, mod);
+                    if (!File.Exists(dest)) File.Copy(Path.Combine(ProfileModsPath(ActiveProfile), mod), dest);
+                }
+                throw;
             }
 
             // Copiar mods del perfil

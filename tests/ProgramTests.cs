@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -30,6 +31,22 @@ namespace ModsSync.Tests
             Assert.Equal("Fabric", Find<ComboBox>(form)!.SelectedItem);
             Assert.Equal("sodium.jar", Find<ListView>(form)!.Items.Cast<ListViewItem>().Single().Text);
             Assert.True(tray.ContextMenuStrip.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Fabric").Checked);
+
+            // Un .jar que no se puede borrar (como el que el juego tiene abierto) hace fallar el cambio:
+            // .minecraft/mods y la ventana siguen en Fabric
+            mods.AddMod("Fabric", TestDirs.Jar("iris.jar"));
+            var locked = Directory.GetFiles(TestDirs.MinecraftMods).Last();
+            Chattr("+i", locked);
+            try
+            {
+                using var closeError = new Timer { Interval = 100, Enabled = true };
+                closeError.Tick += (_, _) => Application.OpenForms.Cast<Form>().LastOrDefault(f => f != form)?.Close();
+                Find<ComboBox>(form)!.SelectedItem = "Default";
+            }
+            finally { Chattr("-i", locked); }
+            Assert.Equal(new[] { "iris.jar", "sodium.jar" }, TestDirs.Files(TestDirs.MinecraftMods));
+            Assert.Equal("Fabric", Find<ComboBox>(form)!.SelectedItem);
+            Assert.Equal("Fabric", mods.ActiveProfile);
         }
 
         [Fact]
@@ -46,6 +63,14 @@ namespace ModsSync.Tests
             Program.ApplyAutoStart(Config.Load());
             using (var key = Registry.CurrentUser.OpenSubKey(run))
                 Assert.Null(key!.GetValue("ModsSync"));
+        }
+
+        /// <summary>chattr +i deja un archivo sin poder borrarse, también para root.</summary>
+        private static void Chattr(string flag, string path)
+        {
+            using var chattr = Process.Start("chattr", flag + " \"" + path + "\"");
+            chattr.WaitForExit();
+            Assert.Equal(0, chattr.ExitCode);
         }
 
         private static T? Find<T>(Control control) where T : Control =>
